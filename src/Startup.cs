@@ -15,6 +15,7 @@ using WelleVia.Configuration;
 using WelleVia.FHIR;
 using WelleVia.Middleware;
 using WelleVia.Providers.Database;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 using WelleVia.Providers.RawTables;
 using Renmera.Encryption;
@@ -72,7 +73,7 @@ namespace WelleVia
             logger.LogInformation("Starting service configuration for dependency resolver");
 
             services.AddMvc()
-                .SetCompatibilityVersion(CompatibilityVersion.Version_2_2)
+                .SetCompatibilityVersion(CompatibilityVersion.Version_2_1)
                 .AddJsonOptions(options =>
                 {
                     // Null properties are left out of responses rather than written as null, so

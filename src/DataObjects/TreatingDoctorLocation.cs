@@ -9,5 +9,11 @@ namespace WelleVia.DataObjects
     {
         public string LocationDescription { get; set; }
 
+        /// <summary>
+        /// Pairs a doctor code with a clinic code and the provider number used at that clinic.
+        /// </summary>
+        public string DoctorCode { get; set; }
+        public string ClinicCode { get; set; }
+        public string ProviderNumber { get; set; }
     }
 }

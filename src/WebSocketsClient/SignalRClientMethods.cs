@@ -51,7 +51,7 @@ namespace WelleVia.WebSocketsClient
                 AuthResult result =
                     await _processor.ProcessAuthMessage(message, baseUrl, response);
 
-                if (result.Status == AuthStatus.Success)
+                if (result.Status == AuthStatus.Authorised)
                 {
                     await connection.AuditLogAuthSuccess(result.Practice, result.User, "Authentication successful");
                 }

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using WelleVia.DataObjects;
 using WelleVia.FHIR;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 using WelleVia.Providers.Database;
 

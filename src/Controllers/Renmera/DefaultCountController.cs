@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using WelleVia.ActionConstraints;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 
 namespace WelleVia.Controllers.Renmera

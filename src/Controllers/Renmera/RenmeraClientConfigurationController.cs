@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using WelleVia.DataObjects;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 
 namespace WelleVia.Controllers.Renmera

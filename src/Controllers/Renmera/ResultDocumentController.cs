@@ -30,7 +30,7 @@ namespace WelleVia.Controllers.Renmera
                 log.LogDebug("Requested file: {0} is an image, retrieving from zip archive for patient: {1}", id, patient);
                 document = blobAccess.GetImageBlob(patient, id);
             }
-            else if (type == BlobFile.BlobFileType.Result)
+            else if (type == BlobFile.BlobFileType.EDoc)
             {
                 log.LogDebug("Requested file: {0} is a result, retrieving from zip archive for patient: {1} at sequence {2}", id, patient, sequence);
                 document = blobAccess.GetResultBlob(patient, id, sequence);

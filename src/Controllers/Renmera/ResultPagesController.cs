@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using WelleVia.ActionConstraints;
 using WelleVia.DataObjects;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 
 namespace WelleVia.Controllers.Renmera

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using System;
 using WelleVia.ActionConstraints;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 
 namespace WelleVia.Controllers.Renmera

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using WelleVia.ActionConstraints;
 using WelleVia.DataObjects;
+using WelleVia.Providers;
 using WelleVia.Providers.DataObjects;
 
 namespace WelleVia.Controllers.Renmera

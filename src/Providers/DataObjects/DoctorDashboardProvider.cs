@@ -33,7 +33,7 @@ namespace WelleVia.Providers.DataObjects
 
             dashboard.ResultCount = resultSummaryProvider.GetDoctorResultCount(doctorCode);
             // Only the 2 most recent results are attached, while ResultCount holds the full total.
-            dashboard.Results = resultSummaryProvider.GetCurrentResultSummariesForDoctor(doctorCode, take: 2);
+            dashboard.Results = resultSummaryProvider.GetCurrentResultSummariesForDoctor(doctorCode, null, 2);
 
             return dashboard;
         }

@@ -18,5 +18,10 @@ namespace WelleVia.Providers.DataObjects
             // Wraps the raw unread count in an object so it is returned as a structured value.
             return new IntramailUnread { Count = intramailQuery.GetUnreadIntramailCount(userName) };
         }
+
+        public Intramail GetMessage(int id)
+        {
+            return intramailQuery.GetIntramailMessage(id);
+        }
     }
 }

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Extensions.Logging;
 using WelleVia.DataObjects;
-using WelleVia.Extensions;
+using static WelleVia.Extensions;
 using WelleVia.Providers.Database;
 using EF6Model.Superplus;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using WelleVia.DataObjects;
 
-using WelleVia.QueryObjects;
 using System.Diagnostics;
 using EF6Model.Superplus;
 using WelleVia;

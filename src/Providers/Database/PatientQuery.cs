@@ -1,6 +1,7 @@
 using EF6Model.Superplus;
 using FirebirdSql.Data.FirebirdClient;
 using LinqKit;
+using LinqKit.Core;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -231,6 +232,22 @@ namespace WelleVia.Providers.Database
             // PATIENT_ID was assigned before saving, so it is valid here without reading back a
             // generated key.
             return dbPat.PATIENT_ID;
+        }
+
+        /// <summary>
+        /// Sets the patient's preferred contact to the description of their contact method, as the
+        /// search SQL does; a null patient is left alone.
+        /// </summary>
+        public void SetPreferredContact(RenmeraPatient patient)
+        {
+            if (patient?.Id == null)
+            {
+                return;
+            }
+            patient.PreferredContact = superplus.PATIENTS
+                .Where(p => p.PATIENT_ID == patient.Id.Value)
+                .Select(p => p.LUCONTACTMETHOD.DESCRIPTION)
+                .SingleOrDefault();
         }
 
         /// <summary>

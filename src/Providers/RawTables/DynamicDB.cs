@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using NLog;
-using Search;
+using static WelleVia.Providers.RawTables.Search;
 
 namespace WelleVia.Providers.RawTables
 {

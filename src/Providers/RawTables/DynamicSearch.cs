@@ -1,5 +1,5 @@
 using NLog;
-using Search;
+using static WelleVia.Providers.RawTables.Search;
 using System;
 using System.Linq.Expressions;
 using System.Linq;

@@ -1,0 +1,8 @@
+namespace WelleVia.Authentication
+{
+    public interface IUserAuthentication
+    {
+        bool IsPasswordValid(string userName, string password);
+        bool DoesUserHaveFullAccess(string userName);
+    }
+}

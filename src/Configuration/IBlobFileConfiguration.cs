@@ -1,0 +1,7 @@
+namespace WelleVia.Configuration
+{
+    public interface IBlobFileConfiguration
+    {
+        string BlobsPath { get; }
+    }
+}

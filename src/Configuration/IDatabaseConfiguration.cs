@@ -1,0 +1,8 @@
+namespace WelleVia.Configuration
+{
+    public interface IDatabaseConfiguration
+    {
+        string SuperplusConnectionString { get; }
+        string ClinplusConnectionString { get; }
+    }
+}

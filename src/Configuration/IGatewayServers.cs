@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace WelleVia.Configuration
+{
+    public interface IGatewayServers
+    {
+        List<string> GatewayServers { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelleVia.Configuration
+{
+    public interface IHTTPConfig
+    {
+        bool UseHttps { get; }
+        int Port { get; }
+    }
+}

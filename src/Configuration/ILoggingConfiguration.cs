@@ -1,0 +1,8 @@
+namespace WelleVia.Configuration
+{
+    public interface ILoggingConfiguration
+    {
+        NLog.LogLevel LogLevel { get; }
+        string Session { get; }
+    }
+}

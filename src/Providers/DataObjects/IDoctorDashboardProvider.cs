@@ -1,0 +1,9 @@
+using WelleVia.DataObjects;
+
+namespace WelleVia.Providers.DataObjects
+{
+    public interface IDoctorDashboardProvider
+    {
+        DoctorDashboard GetDashboardForDoctor(string doctorCode);
+    }
+}
