@@ -130,6 +130,7 @@ namespace WelleVia
             services.AddTransient<IBlobProvider, BlobProvider>();
             services.AddTransient<IClinicDetailsProvider, ClinicDetailsProvider>();
             services.AddTransient<IDoctorDashboardProvider, DoctorDashboardProvider>();
+            services.AddTransient<IIntramailProvider, IntramailProvider>();
             services.AddTransient<IPatientEncounterProvider, PatientEncounterProvider>();
             services.AddTransient<IPatientHistoryProvider, PatientHistoryProvider>();
             services.AddTransient<IPatientSearchProvider, PatientSearchProvider>();

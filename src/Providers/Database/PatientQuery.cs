@@ -293,8 +293,9 @@ namespace WelleVia.Providers.Database
                 // The range from midnight to midnight of the next day matches a birth date
                 // whatever its time part. For 1980-03-05 it matches values from 1980-03-05 00:00
                 // up to but not including 1980-03-06 00:00.
+                var nextDay = Criteria.BirthDate.Value.AddDays(1);
                 query = query.Where(x => x.BirthDate.Value >= Criteria.BirthDate.Value)
-                    .Where(x => x.BirthDate.Value < Criteria.BirthDate.Value.AddDays(1));
+                    .Where(x => x.BirthDate.Value < nextDay);
             }
             log.LogDebug("Adding all other set fields, AND values");
             var criteriaProps = Criteria.GetType().GetProperties();
