@@ -69,6 +69,9 @@ ClinplusDbPath={DbPath("clinplus")}
 DatabaseUser={DbUser}
 DatabasePassword={DbPassword}
 BlobsPath={Path.Combine(Folder, "blobs")}
+ClinicalServicePort=5010
+CrsServicePort=5000
+HiServicePort=5020
 {extra}
 ");
             return new AppConfiguration(new FolderRegistry(folder), new IniFile(), sessionArgument);
