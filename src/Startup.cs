@@ -74,6 +74,8 @@ namespace WelleVia
 
             services.AddMvc()
                 .SetCompatibilityVersion(CompatibilityVersion.Version_2_1)
+                // Writes the HttpResponseMessage of the schema pages as the response itself.
+                .AddWebApiConventions()
                 .AddJsonOptions(options =>
                 {
                     // Null properties are left out of responses rather than written as null, so
