@@ -123,7 +123,7 @@ namespace WelleVia.Tests
             var logs = new List<string>();
             using (var server = new TestServer(Program.CreateWebHostBuilder(new string[0])
                 .ConfigureServices(s => s.AddSingleton(config))
-                .ConfigureLogging(l => l.AddProvider(new ListLoggerProvider(logs)))))
+                .ConfigureLogging(l => l.AddProvider(new ListLoggerProvider(logs, "RequestLoggingMiddleware")))))
             {
                 var client = server.CreateClient();
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer secret-token");
@@ -135,32 +135,5 @@ namespace WelleVia.Tests
             Assert.Contains(logs, l => l.Contains("Response:") && l.Contains("CLINIC_CODE"));
         }
 
-        private class ListLoggerProvider : ILoggerProvider, ILogger
-        {
-            private readonly List<string> logs;
-
-            public ListLoggerProvider(List<string> logs)
-            {
-                this.logs = logs;
-            }
-
-            public ILogger CreateLogger(string categoryName) => categoryName.EndsWith("RequestLoggingMiddleware") ? this : Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
-
-            public void Log<TState>(Microsoft.Extensions.Logging.LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
-            {
-                lock (logs)
-                {
-                    logs.Add(formatter(state, exception));
-                }
-            }
-
-            public bool IsEnabled(Microsoft.Extensions.Logging.LogLevel logLevel) => true;
-
-            public IDisposable BeginScope<TState>(TState state) => null;
-
-            public void Dispose()
-            {
-            }
-        }
     }
 }
