@@ -60,8 +60,6 @@ namespace EntityFramework.Firebird
                     return generator.Insert(insert);
                 case DbUpdateCommandTree update:
                     return generator.Update(update);
-                case DbDeleteCommandTree delete:
-                    return generator.Delete(delete);
                 default:
                     throw new NotSupportedException($"The Firebird provider does not support {tree.GetType().Name}");
             }
@@ -91,12 +89,6 @@ namespace EntityFramework.Firebird
                 sets.Add(key + " = " + key);
             }
             return $"UPDATE {Table(tree.Target)} SET {string.Join(", ", sets)} WHERE {Scalar(tree.Predicate)}{Returning(tree.Returning)}";
-        }
-
-        private string Delete(DbDeleteCommandTree tree)
-        {
-            BindTarget(tree.Target);
-            return $"DELETE FROM {Table(tree.Target)} WHERE {Scalar(tree.Predicate)}";
         }
 
         private void BindTarget(DbExpressionBinding target)
@@ -187,27 +179,8 @@ namespace EntityFramework.Firebird
                 }
                 case DbGroupByExpression groupBy:
                     return GroupBy(groupBy);
-                case DbJoinExpression join:
+                case DbJoinExpression join when join.ExpressionKind != DbExpressionKind.FullOuterJoin:
                     return Join(join.Left, join.Right, join.ExpressionKind, join.JoinCondition);
-                case DbCrossJoinExpression crossJoin:
-                {
-                    var result = Joinable(crossJoin.Inputs[0], false);
-                    foreach (var input in crossJoin.Inputs.Skip(1))
-                    {
-                        var right = Joinable(input, true);
-                        result.From += " CROSS JOIN " + right.From;
-                        result.Columns.AddRange(right.Columns);
-                    }
-                    return result;
-                }
-                case DbApplyExpression apply:
-                    return Apply(apply);
-                case DbUnionAllExpression unionAll:
-                {
-                    string sql = ToSql(Relation(unionAll.Left), false) + " UNION ALL " + ToSql(Relation(unionAll.Right), false);
-                    var left = Flatten(unionAll.Left.ResultType, "");
-                    return Derived(sql, left.Select(c => c.Key).ToList());
-                }
                 case DbNewInstanceExpression collection:
                 {
                     // A literal collection of rows, such as the single row EF selects Any and
@@ -276,7 +249,6 @@ namespace EntityFramework.Firebird
                 case "Sum": return "SUM";
                 case "Min": return "MIN";
                 case "Max": return "MAX";
-                case "Avg": return "AVG";
                 default: throw new NotSupportedException($"The Firebird provider does not support the aggregate {name}");
             }
         }
@@ -285,7 +257,7 @@ namespace EntityFramework.Firebird
         {
             var left = Joinable(leftBinding, false);
             var right = Joinable(rightBinding, true);
-            string join = kind == DbExpressionKind.InnerJoin ? " INNER JOIN " : kind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN " : " FULL OUTER JOIN ";
+            string join = kind == DbExpressionKind.InnerJoin ? " INNER JOIN " : " LEFT OUTER JOIN ";
             left.From += join + right.From + " ON " + Scalar(condition);
             left.Columns.AddRange(right.Columns);
             return left;
@@ -309,71 +281,6 @@ namespace EntityFramework.Firebird
                 IsJoin = true,
                 Columns = input.Columns.Select(c => Column(binding.VariableName + (c.Key.Length > 0 ? "." + c.Key : ""), c.Value)).ToList()
             };
-        }
-
-        /// <summary>
-        /// Firebird 3 has no LATERAL: an apply whose right side does not refer to the left is a
-        /// join on TRUE; one that does and yields at most one row of columns becomes a scalar
-        /// subquery for each of its columns.
-        /// </summary>
-        private Select Apply(DbApplyExpression apply)
-        {
-            bool outer = apply.ExpressionKind == DbExpressionKind.OuterApply;
-            if (!References(apply.Apply.Expression, apply.Input.VariableName))
-            {
-                return Join(apply.Input, apply.Apply, outer ? DbExpressionKind.LeftOuterJoin : DbExpressionKind.InnerJoin, System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder.DbExpressionBuilder.True);
-            }
-
-            var left = Joinable(apply.Input, false);
-            if (left.IsJoin && !left.From.Contains(" JOIN "))
-            {
-                left.IsJoin = false;
-            }
-            var right = Relation(apply.Apply.Expression);
-            if (right.First == null && !(right.GroupBy != null && right.GroupBy.Count == 0))
-            {
-                throw new NotSupportedException("The Firebird provider cannot run an APPLY that may return several rows");
-            }
-            var result = new Select { From = left.From, Columns = left.Columns };
-            foreach (var column in right.Columns)
-            {
-                var single = new Select
-                {
-                    From = right.From, Where = right.Where, GroupBy = right.GroupBy, OrderBy = right.OrderBy,
-                    First = right.First, Skip = right.Skip, Distinct = right.Distinct, Projected = true,
-                    Columns = new List<KeyValuePair<string, string>> { column }
-                };
-                result.Columns.Add(Column(apply.Apply.VariableName + (column.Key.Length > 0 ? "." + column.Key : ""), "(" + ToSql(single, false) + ")"));
-            }
-            if (!outer)
-            {
-                throw new NotSupportedException("The Firebird provider cannot run a CROSS APPLY that refers to its input");
-            }
-            return Wrap(result);
-        }
-
-        private static bool References(DbExpression expression, string variable)
-        {
-            var finder = new VariableFinder(variable);
-            expression.Accept(finder);
-            return finder.Found;
-        }
-
-        private class VariableFinder : BasicExpressionVisitor
-        {
-            private readonly string name;
-
-            public VariableFinder(string name)
-            {
-                this.name = name;
-            }
-
-            public bool Found { get; private set; }
-
-            public override void Visit(DbVariableReferenceExpression expression)
-            {
-                Found |= expression.VariableName == name;
-            }
         }
 
         private string OrderKey(DbSortClause clause)
@@ -533,16 +440,6 @@ namespace EntityFramework.Firebird
                     return $"(NOT {Scalar(not.Argument)})";
                 case DbIsNullExpression isNull:
                     return $"({Scalar(isNull.Argument)} IS NULL)";
-                case DbArithmeticExpression arithmetic:
-                    if (e.ExpressionKind == DbExpressionKind.UnaryMinus)
-                    {
-                        return $"(-{Scalar(arithmetic.Arguments[0])})";
-                    }
-                    if (e.ExpressionKind == DbExpressionKind.Modulo)
-                    {
-                        return $"MOD({Scalar(arithmetic.Arguments[0])}, {Scalar(arithmetic.Arguments[1])})";
-                    }
-                    return $"({Scalar(arithmetic.Arguments[0])} {Operator(e.ExpressionKind)} {Scalar(arithmetic.Arguments[1])})";
                 case DbLikeExpression like:
                     return $"({Scalar(like.Argument)} LIKE {Scalar(like.Pattern)}" + (like.Escape is DbNullExpression ? ")" : $" ESCAPE {Scalar(like.Escape)})");
                 case DbCaseExpression caseExpression:
@@ -560,8 +457,6 @@ namespace EntityFramework.Firebird
                     return $"({Scalar(inExpression.Item)} IN ({string.Join(", ", inExpression.List.Select(Scalar))}))";
                 case DbIsEmptyExpression isEmpty:
                     return $"(NOT EXISTS ({ToSql(Relation(isEmpty.Argument), true)}))";
-                case DbElementExpression element:
-                    return $"({ToSql(Relation(element.Argument), false)})";
                 case DbFunctionExpression function:
                     return Function(function);
                 default:
@@ -579,10 +474,6 @@ namespace EntityFramework.Firebird
                 case DbExpressionKind.GreaterThanOrEquals: return ">=";
                 case DbExpressionKind.LessThan: return "<";
                 case DbExpressionKind.LessThanOrEquals: return "<=";
-                case DbExpressionKind.Plus: return "+";
-                case DbExpressionKind.Minus: return "-";
-                case DbExpressionKind.Multiply: return "*";
-                case DbExpressionKind.Divide: return "/";
                 default: throw new NotSupportedException($"The Firebird provider does not support the operator {kind}");
             }
         }
@@ -594,48 +485,8 @@ namespace EntityFramework.Firebird
             switch (name)
             {
                 case "ToUpper": return $"UPPER({a[0]})";
-                case "ToLower": return $"LOWER({a[0]})";
                 case "Trim": return $"TRIM({a[0]})";
-                case "LTrim": return $"TRIM(LEADING FROM {a[0]})";
-                case "RTrim": return $"TRIM(TRAILING FROM {a[0]})";
-                case "Length": return $"CHAR_LENGTH({a[0]})";
-                case "Concat": return $"({a[0]} || {a[1]})";
-                case "Contains": return $"(POSITION({a[1]} IN {a[0]}) > 0)";
-                case "StartsWith": return $"({a[0]} STARTING WITH {a[1]})";
-                case "EndsWith": return $"(RIGHT({a[0]}, CHAR_LENGTH({a[1]})) = {a[1]})";
-                case "IndexOf": return $"POSITION({a[0]} IN {a[1]})";
-                case "Substring": return $"SUBSTRING({a[0]} FROM {a[1]} FOR {a[2]})";
-                case "Left": return $"LEFT({a[0]}, {a[1]})";
-                case "Right": return $"RIGHT({a[0]}, {a[1]})";
-                case "Replace": return $"REPLACE({a[0]}, {a[1]}, {a[2]})";
-                case "Reverse": return $"REVERSE({a[0]})";
-                case "AddYears": return $"DATEADD(YEAR, {a[1]}, {a[0]})";
-                case "AddMonths": return $"DATEADD(MONTH, {a[1]}, {a[0]})";
-                case "AddDays": return $"DATEADD(DAY, {a[1]}, {a[0]})";
-                case "AddHours": return $"DATEADD(HOUR, {a[1]}, {a[0]})";
-                case "AddMinutes": return $"DATEADD(MINUTE, {a[1]}, {a[0]})";
-                case "AddSeconds": return $"DATEADD(SECOND, {a[1]}, {a[0]})";
-                case "AddMilliseconds": return $"DATEADD(MILLISECOND, {a[1]}, {a[0]})";
-                case "DiffDays": return $"CAST(DATEDIFF(DAY, {a[0]}, {a[1]}) AS INTEGER)";
-                case "DiffHours": return $"CAST(DATEDIFF(HOUR, {a[0]}, {a[1]}) AS INTEGER)";
-                case "DiffMinutes": return $"CAST(DATEDIFF(MINUTE, {a[0]}, {a[1]}) AS INTEGER)";
-                case "DiffSeconds": return $"CAST(DATEDIFF(SECOND, {a[0]}, {a[1]}) AS INTEGER)";
-                case "Year":
-                case "Month":
-                case "Day":
-                case "Hour":
-                case "Minute":
-                case "Second":
-                    return $"CAST(EXTRACT({name.ToUpperInvariant()} FROM {a[0]}) AS INTEGER)";
-                case "DayOfYear": return $"CAST(EXTRACT(YEARDAY FROM {a[0]}) + 1 AS INTEGER)";
-                case "TruncateTime": return $"CAST(CAST({a[0]} AS DATE) AS TIMESTAMP)";
                 case "CurrentDateTime": return "LOCALTIMESTAMP";
-                case "Abs": return $"ABS({a[0]})";
-                case "Ceiling": return $"CEILING({a[0]})";
-                case "Floor": return $"FLOOR({a[0]})";
-                case "Round": return $"ROUND({a[0]}, {(a.Count > 1 ? a[1] : "0")})";
-                case "Truncate": return $"TRUNC({a[0]}, {(a.Count > 1 ? a[1] : "0")})";
-                case "Power": return $"POWER({a[0]}, {a[1]})";
                 default: throw new NotSupportedException($"The Firebird provider does not support the function {name}");
             }
         }
@@ -654,15 +505,7 @@ namespace EntityFramework.Firebird
                 case string s: return "'" + s.Replace("'", "''") + "'";
                 case bool b: return b ? "TRUE" : "FALSE";
                 case DateTime d: return "TIMESTAMP '" + d.ToString("yyyy-MM-dd HH:mm:ss.ffff", CultureInfo.InvariantCulture) + "'";
-                case TimeSpan t: return "TIME '" + t.ToString(@"hh\:mm\:ss\.ffff", CultureInfo.InvariantCulture) + "'";
-                case byte[] bytes: return "X'" + string.Concat(bytes.Select(x => x.ToString("X2"))) + "'";
                 case int i: return i.ToString(CultureInfo.InvariantCulture);
-                case long l: return $"CAST({l.ToString(CultureInfo.InvariantCulture)} AS BIGINT)";
-                case short sh: return $"CAST({sh.ToString(CultureInfo.InvariantCulture)} AS SMALLINT)";
-                case byte by: return $"CAST({by.ToString(CultureInfo.InvariantCulture)} AS SMALLINT)";
-                case decimal m: return $"CAST({m.ToString(CultureInfo.InvariantCulture)} AS DECIMAL(18,4))";
-                case double db: return $"CAST({db.ToString("R", CultureInfo.InvariantCulture)} AS DOUBLE PRECISION)";
-                case float f: return $"CAST({f.ToString("R", CultureInfo.InvariantCulture)} AS FLOAT)";
                 default: throw new NotSupportedException($"The Firebird provider cannot write a literal of {value.GetType().Name}");
             }
         }
@@ -699,19 +542,11 @@ namespace EntityFramework.Firebird
             switch (kind)
             {
                 case PrimitiveTypeKind.Boolean: return "BOOLEAN";
-                case PrimitiveTypeKind.Byte:
                 case PrimitiveTypeKind.Int16: return "SMALLINT";
                 case PrimitiveTypeKind.Int32: return "INTEGER";
                 case PrimitiveTypeKind.Int64: return "BIGINT";
-                case PrimitiveTypeKind.Single: return "FLOAT";
                 case PrimitiveTypeKind.Double: return "DOUBLE PRECISION";
-                case PrimitiveTypeKind.Decimal:
-                    byte precision = type.Facets.TryGetValue("Precision", false, out Facet p) && p.Value is byte pv ? pv : (byte)18;
-                    byte scale = type.Facets.TryGetValue("Scale", false, out Facet s) && s.Value is byte sv ? sv : (byte)4;
-                    return $"DECIMAL({Math.Min(precision, (byte)18)},{scale})";
                 case PrimitiveTypeKind.DateTime: return "TIMESTAMP";
-                case PrimitiveTypeKind.Time: return "TIME";
-                case PrimitiveTypeKind.Binary: return "BLOB";
                 case PrimitiveTypeKind.String:
                     int length = type.Facets.TryGetValue("MaxLength", false, out Facet m) && !m.IsUnbounded && m.Value is int mv ? mv : 8191;
                     bool fixedLength = type.Facets.TryGetValue("FixedLength", false, out Facet f) && f.Value is bool fv && fv;
@@ -725,16 +560,11 @@ namespace EntityFramework.Firebird
             switch (((PrimitiveType)type.EdmType).PrimitiveTypeKind)
             {
                 case PrimitiveTypeKind.Boolean: return FbDbType.Boolean;
-                case PrimitiveTypeKind.Byte:
                 case PrimitiveTypeKind.Int16: return FbDbType.SmallInt;
                 case PrimitiveTypeKind.Int32: return FbDbType.Integer;
                 case PrimitiveTypeKind.Int64: return FbDbType.BigInt;
-                case PrimitiveTypeKind.Single: return FbDbType.Float;
                 case PrimitiveTypeKind.Double: return FbDbType.Double;
-                case PrimitiveTypeKind.Decimal: return FbDbType.Decimal;
                 case PrimitiveTypeKind.DateTime: return FbDbType.TimeStamp;
-                case PrimitiveTypeKind.Time: return FbDbType.Time;
-                case PrimitiveTypeKind.Binary: return FbDbType.Binary;
                 default: return FbDbType.VarChar;
             }
         }
