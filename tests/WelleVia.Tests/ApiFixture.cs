@@ -77,6 +77,22 @@ HiServicePort=5020
             return new AppConfiguration(new FolderRegistry(folder), new IniFile(), sessionArgument);
         }
 
+        private readonly HashSet<string> seeded = new HashSet<string>();
+
+        /// <summary>
+        /// Runs seed the first time a test class asks for its rows.
+        /// </summary>
+        public void Once(string name, Action seed)
+        {
+            lock (seeded)
+            {
+                if (seeded.Add(name))
+                {
+                    seed();
+                }
+            }
+        }
+
         public void AddStaff(int id, string userName, string password, string doctorCode, string active, int? roleId)
         {
             Exec("superplus", "INSERT INTO STAFF (STAFF_ID, USER_NAME, PASSWORD_HASH, IS_ACTIVE, DOCTOR_CODE, MOBILE_PHONE, CLINICAL_HIST_GROUP_ID) VALUES (@p0, @p1, @p2, @p3, @p4, '0412345678', 5)",

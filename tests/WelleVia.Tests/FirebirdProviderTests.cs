@@ -17,24 +17,17 @@ namespace WelleVia.Tests
         public FirebirdProviderTests(ApiFixture api)
         {
             this.api = api;
-            lock (api)
+            api.Once("provider", () =>
             {
-                try
-                {
-                    api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME) VALUES (400, '50%_off', 'Pct')");
-                    api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME) VALUES (401, '50xxoff', 'Pct')");
-                    api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME) VALUES (402, 'O''Hara', 'Pct')");
-                    api.Exec("superplus", "INSERT INTO TREATING_DOCTORS (DOCTOR_CODE, NAME, IS_ACTIVE) VALUES ('LD', 'Dr Loc', 'Y')");
-                    api.Exec("superplus", "INSERT INTO CLINICS (CLINIC_CODE, CLINIC_NAME, ISACTIVE) VALUES ('CL9', 'Shut', 'N')");
-                    api.Exec("superplus", "INSERT INTO TREATING_DOCTOR_LOCATIONS (DOCTOR_CODE, CLINIC_CODE, PROVIDER_NUMBER) VALUES ('LD', 'CL1', '333333C')");
-                    api.Exec("superplus", "INSERT INTO TREATING_DOCTOR_LOCATIONS (DOCTOR_CODE, CLINIC_CODE, PROVIDER_NUMBER) VALUES ('LD', 'CL9', '444444D')");
-                    api.Exec("superplus", "INSERT INTO UNIFIED_APPOINTMENTS (APPOINTMENT_ID, DOCTOR_CODE, START_POINT, END_POINT, PATIENT_ID, STATUS_CODE) VALUES (400, 'LD', '2031-01-01 09:00', '2031-01-01 09:10', 999, 'BK')");
-                }
-                catch (FirebirdSql.Data.FirebirdClient.FbException)
-                {
-                    // Added for an earlier test of this class.
-                }
-            }
+                api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME) VALUES (400, '50%_off', 'Pct')");
+                api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME) VALUES (401, '50xxoff', 'Pct')");
+                api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME) VALUES (402, 'O''Hara', 'Pct')");
+                api.Exec("superplus", "INSERT INTO TREATING_DOCTORS (DOCTOR_CODE, NAME, IS_ACTIVE) VALUES ('LD', 'Dr Loc', 'Y')");
+                api.Exec("superplus", "INSERT INTO CLINICS (CLINIC_CODE, CLINIC_NAME, ISACTIVE) VALUES ('CL9', 'Shut', 'N')");
+                api.Exec("superplus", "INSERT INTO TREATING_DOCTOR_LOCATIONS (DOCTOR_CODE, CLINIC_CODE, PROVIDER_NUMBER) VALUES ('LD', 'CL1', '333333C')");
+                api.Exec("superplus", "INSERT INTO TREATING_DOCTOR_LOCATIONS (DOCTOR_CODE, CLINIC_CODE, PROVIDER_NUMBER) VALUES ('LD', 'CL9', '444444D')");
+                api.Exec("superplus", "INSERT INTO UNIFIED_APPOINTMENTS (APPOINTMENT_ID, DOCTOR_CODE, START_POINT, END_POINT, PATIENT_ID, STATUS_CODE) VALUES (400, 'LD', '2031-01-01 09:00', '2031-01-01 09:10', 999, 'BK')");
+            });
         }
 
         [Fact]

@@ -25,18 +25,11 @@ namespace WelleVia.Tests
         public RawTablesAndFhirTests(ApiFixture api)
         {
             this.api = api;
-            lock (api)
+            api.Once("raw tables", () =>
             {
-                try
-                {
-                    api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME, GENDER) VALUES (300, 'Raw', 'Rita', 'F')");
-                    api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME, GENDER) VALUES (301, 'Raw', 'Rob', 'M')");
-                }
-                catch (FirebirdSql.Data.FirebirdClient.FbException)
-                {
-                    // Added for an earlier test of this class.
-                }
-            }
+                api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME, GENDER) VALUES (300, 'Raw', 'Rita', 'F')");
+                api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME, GENDER) VALUES (301, 'Raw', 'Rob', 'M')");
+            });
         }
 
         [Fact]

@@ -75,18 +75,11 @@ namespace WelleVia.Tests
 
         private void EnsureOtherUsers()
         {
-            lock (api)
+            api.Once("other users", () =>
             {
-                try
-                {
-                    api.AddStaff(2, "NOFUNC", "pw", "NF", "Y", null);
-                    api.AddStaff(3, "GONE", "pw", "GN", "N", 1);
-                }
-                catch (FirebirdSql.Data.FirebirdClient.FbException)
-                {
-                    // Added by an earlier case.
-                }
-            }
+                api.AddStaff(2, "NOFUNC", "pw", "NF", "Y", null);
+                api.AddStaff(3, "GONE", "pw", "GN", "N", 1);
+            });
         }
     }
 }
