@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -32,6 +33,8 @@ namespace WelleVia.Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "wellevia-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Folder, "blobs"));
+            // The Firebird server may run as its own user, and it creates the database files.
+            Process.Start(new ProcessStartInfo("chmod", $"777 \"{Folder}\"") { UseShellExecute = false }).WaitForExit();
             CreateDatabase("superplus");
             CreateDatabase("clinplus");
             Config = Configuration(Folder, "Default", "");

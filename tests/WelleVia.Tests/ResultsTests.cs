@@ -46,6 +46,10 @@ namespace WelleVia.Tests
                              "OBX|2|FT|RTF^Report||" + @"{\E\rtf1\E\ansi {\E\b Cholesterol} high\E\par}" + "\r";
                 string zip = Path.Combine(api.Folder, "blobs", "0000000000-0000000999", "0000000200");
                 Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                // Patient 0 has no zip file: its documents lie in its folder as they are.
+                string unzipped = Path.Combine(api.Folder, "blobs", "0000000000-0000000999", "0000000000", "CRS_EDOCUMENT", "DATA");
+                Directory.CreateDirectory(unzipped);
+                File.WriteAllText(Path.Combine(unzipped, "15"), "MSH|^~\\&|LAB|PATH\rOBX|1|FT|TXT^Note||Patient unknown\\.br\\seen\r");
                 using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
                 {
                     Write(archive, "CRS_EDOCUMENT/DATA/10", Encoding.UTF8.GetBytes(hl7));
@@ -182,6 +186,9 @@ namespace WelleVia.Tests
             Assert.Contains("Cholesterol", rtf);
             Assert.Contains("evaluation version", rtf);
             Assert.Equal(2, api.Get("/api/v1/ResultContents/10?patient=200&type=EDoc").Count());
+            Assert.Equal(1, (int)api.Get("/api/v1/ResultContents/15?patient=0&type=EDoc").Single()["DocumentSequence"]);
+            var note = api.SignedIn().GetAsync("/api/v1/ResultDocument/15?patient=0&type=EDoc&sequence=1").Result;
+            Assert.Equal("Patient unknown" + Environment.NewLine + "seen", note.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
