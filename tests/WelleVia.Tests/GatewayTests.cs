@@ -186,7 +186,8 @@ namespace WelleVia.Tests
             string direct = client.GetStringAsync($"http://localhost:{gateway.Config.Port}/api/values").Result;
             Assert.Equal(direct, client.GetStringAsync(gateway.Gateway + "/api/values").Result);
 
-            var token = (string)JObject.Parse(api.RequestToken(ApiFixture.UserName, ApiFixture.UserPassword).Content.ReadAsStringAsync().Result)["access_token"];
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = ApiFixture.UserName, ["password"] = ApiFixture.UserPassword });
+            var token = (string)JObject.Parse(client.PostAsync($"http://localhost:{gateway.Config.Port}/api/v1/auth", form).Result.Content.ReadAsStringAsync().Result)["access_token"];
             client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
             Assert.Equal(client.GetStringAsync($"http://localhost:{gateway.Config.Port}/api/v1/ClinicDetails/CL1").Result,
                 client.GetStringAsync(gateway.Gateway + "/api/v1/ClinicDetails/CL1").Result);
