@@ -36,7 +36,8 @@ namespace WelleVia.Tests
             StartGateway();
             string folder = Path.Combine(api.Folder, "gateway");
             Directory.CreateDirectory(folder);
-            Config = api.Configuration(folder, "Default", $"GatewayServers=http://127.0.0.1:{gatewayPort}/practicehub").WithPort(FreePort());
+            // A later Port line wins over the fixture's.
+            Config = api.Configuration(folder, "Default", $"GatewayServers=http://127.0.0.1:{gatewayPort}/practicehub\nPort={FreePort()}");
             host = Program.CreateWebHostBuilder(new string[0]).ConfigureServices(s => s.AddSingleton(Config)).UseUrls($"http://*:{Config.Port}/").Build();
             host.Start();
             var services = host.Services;
@@ -139,31 +140,6 @@ namespace WelleVia.Tests
         {
             gateway.Kill();
             host.Dispose();
-        }
-    }
-
-    public static class ConfigurationExtensions
-    {
-        /// <summary>
-        /// The same settings on another port, read anew from the ini.
-        /// </summary>
-        public static AppConfiguration WithPort(this AppConfiguration config, int port)
-        {
-            string ini = Path.Combine(config.BlobsPath, "..", "gateway", IniFile.CFileName);
-            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=5099", "Port=" + port));
-            return new AppConfiguration(new FolderRegistry(Path.GetDirectoryName(ini)), new IniFile());
-        }
-
-        private class FolderRegistry : RegistryAccess
-        {
-            private readonly string folder;
-
-            public FolderRegistry(string folder)
-            {
-                this.folder = folder;
-            }
-
-            public override string GetValue(string name) => name == "ConfigPath" ? folder : null;
         }
     }
 
