@@ -2,9 +2,14 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Security.Claims;
 using System.Text;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using WelleVia.Controllers.Renmera;
+using WelleVia.DataObjects;
 using WelleVia.Providers.DataObjects;
 using Xunit;
 
@@ -213,6 +218,23 @@ namespace WelleVia.Tests
                 Assert.Equal(100, message.LinkedPatientId);
                 Assert.Null(intramail.GetMessage(99));
             }
+        }
+
+        [Fact]
+        public void IntramailMessageIsGivenToItsRecipientOnly()
+        {
+            using (var scope = api.Server.Host.Services.CreateScope())
+            {
+                Assert.Equal("FBC is back", ((Intramail)Assert.IsType<OkObjectResult>(IntramailFor(scope, "drsmith").GetMessage(1).Result).Value).Message);
+                Assert.IsType<NotFoundResult>(IntramailFor(scope, "nurse").GetMessage(1).Result);
+            }
+        }
+
+        private static IntramailController IntramailFor(IServiceScope scope, string user)
+        {
+            var controller = ActivatorUtilities.CreateInstance<IntramailController>(scope.ServiceProvider);
+            controller.ControllerContext.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("sub", user) }, "ASOS")) };
+            return controller;
         }
 
         [Fact]

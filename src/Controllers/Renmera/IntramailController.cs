@@ -34,8 +34,9 @@ namespace WelleVia.Controllers.Renmera
         public ActionResult<Intramail> GetMessage(int id)
         {
            Intramail message = intramailProvider.GetMessage(id);
-            // Lookup is by message id alone and returns 404 when the provider gives null.
-            if(message == null)
+            // Lookup is by message id; a message that is not the signed-in user's is not found
+            // either, matched upper-cased as the unread count matches it.
+            if(message == null || message.Recipient?.ToUpper() != User.Identity.RenmeraUserName().ToUpper())
             {
                 return NotFound();
             }
