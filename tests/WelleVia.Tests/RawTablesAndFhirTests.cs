@@ -6,10 +6,13 @@ using System.Net;
 using Hl7.Fhir.Model;
 using Hl7.Fhir.Serialization;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
+using WelleVia.Controllers.FHIR;
 using WelleVia.DataObjects;
 using WelleVia.FHIR;
 using WelleVia.Providers;
@@ -104,6 +107,34 @@ namespace WelleVia.Tests
                     new FhirJsonParser().Parse<Patient>(new FhirJsonSerializer().SerializeToString(scope.ServiceProvider.GetRequiredService<IFhirPatient>().RenmeraToFhir(patient))), out outcome);
                 Assert.Null(invalid);
                 Assert.Contains("Invalid Medicare Number", outcome.Issue.Single().Diagnostics);
+            }
+        }
+
+        [Fact]
+        public void FhirPatientSearchesThatAreRefusedAnswer403WithTheirOutcome()
+        {
+            api.Once("fhir many", () =>
+            {
+                for (int i = 0; i < 101; i++)
+                {
+                    api.Exec("superplus", "INSERT INTO PATIENTS (PATIENT_ID, FAMILY_NAME, GIVEN_NAME, GENDER) VALUES (@p0, 'Fhirmany', 'Same', 'F')", 6000 + i);
+                }
+            });
+            Assert.Contains("No valid search parameters", RefusedSearch(""));
+            Assert.Contains("More than 100 matches found", RefusedSearch("?family=fhirmany"));
+            Assert.Contains("\"fatal\"", RefusedSearch("?birthdate=someday"));
+        }
+
+        private string RefusedSearch(string query)
+        {
+            using (var scope = api.Server.Host.Services.CreateScope())
+            {
+                var controller = ActivatorUtilities.CreateInstance<FHIRPatientController>(scope.ServiceProvider);
+                controller.ControllerContext.HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
+                controller.Request.QueryString = new QueryString(query);
+                var refused = Assert.IsType<ObjectResult>(controller.Get().Result);
+                Assert.Equal(403, refused.StatusCode);
+                return (string)refused.Value;
             }
         }
 

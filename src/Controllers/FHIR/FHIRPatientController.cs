@@ -101,9 +101,8 @@ namespace WelleVia.Controllers.FHIR
                 if (SearchParamCount == 0)
                 {
                     log.LogWarning("No valid search parameters, will not return entire dataset.  Empty parameters are ignored");
-                    // Forbid here returns a challenge outcome, with the OperationOutcome JSON
-                    // passed as its argument.
-                    return Forbid(Serialiser.SerializeToString(OperationOutcome.ForMessage("No valid search parameters, will not return entire dataset.  Empty parameters are ignored", OperationOutcome.IssueType.Forbidden, OperationOutcome.IssueSeverity.Error)));
+                    // Refused with 403, the OperationOutcome JSON as the body.
+                    return StatusCode(403, Serialiser.SerializeToString(OperationOutcome.ForMessage("No valid search parameters, will not return entire dataset.  Empty parameters are ignored", OperationOutcome.IssueType.Forbidden, OperationOutcome.IssueSeverity.Error)));
                 }
 
                 // The result count is checked only after the query runs, so the whole match set is
@@ -115,7 +114,7 @@ namespace WelleVia.Controllers.FHIR
                 {
                     // Exactly 100 matches still pass, and 101 or more are refused.
                     log.LogWarning("More than 100 matches found, supply more specific search parameters");
-                    return Forbid(Serialiser.SerializeToString(
+                    return StatusCode(403, Serialiser.SerializeToString(
                         OperationOutcome.
                         ForMessage("More than 100 matches found, supply more specific search parameters", OperationOutcome.IssueType.Forbidden, OperationOutcome.IssueSeverity.Error)));
                 }
@@ -139,7 +138,7 @@ namespace WelleVia.Controllers.FHIR
                 // Any failure while parsing, searching or converting ends up here, and the
                 // exception goes back to the caller as a fatal OperationOutcome.
                 log.LogError(x,"Failed Search for Patient");
-                return Forbid(
+                return StatusCode(403,
                     Serialiser.SerializeToString(
                         OperationOutcome.ForException(x, OperationOutcome.IssueType.Invalid, OperationOutcome.IssueSeverity.Fatal)));
             }
