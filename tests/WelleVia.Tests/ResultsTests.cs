@@ -230,7 +230,7 @@ namespace WelleVia.Tests
             client.BaseAddress = new Uri("http://practice.example/");
             var body = JObject.Parse(client.GetStringAsync("/api/v1/RenmeraClientConfiguration").Result);
             Assert.StartsWith("practice.example:/", (string)body["SuperplusPath"]);
-            Assert.Equal(@"http:\\practice.example:5020", (string)body["HiServiceUrl"]);
+            Assert.Equal("http://practice.example:5020", (string)body["HiServiceUrl"]);
             Assert.Equal(ApiFixture.DbUser, (string)body["DatabaseUsername"]);
         }
 

@@ -36,9 +36,9 @@ namespace WelleVia.Providers.DataObjects
                 ClinplusPath = clinplus,
                 DatabaseUsername = clientConfiguration.DatabaseUser,
                 DatabasePassword = clientConfiguration.DatabasePassword,
-                ClinicalServiceUrl = @"http:\\" + incomingHostname + ":" + clientConfiguration.ClinicalServicePort,
-                CrsAppServerUrl = @"http:\\" + incomingHostname + ":" + clientConfiguration.CrsServicePort,
-                HiServiceUrl = @"http:\\" + incomingHostname + ":" + clientConfiguration.HiServicePort
+                ClinicalServiceUrl = "http://" + incomingHostname + ":" + clientConfiguration.ClinicalServicePort,
+                CrsAppServerUrl = "http://" + incomingHostname + ":" + clientConfiguration.CrsServicePort,
+                HiServiceUrl = "http://" + incomingHostname + ":" + clientConfiguration.HiServicePort
             };
         }
 
