@@ -34,6 +34,7 @@ namespace WelleVia.Tests
                 api.Exec("clinplus", insert, 12, 201, null, null, 1, 1, null, "doctors", "Role result", null);
                 api.Exec("clinplus", insert, 13, 201, null, null, 1, 1, "OTHER", null, "Someone else's", null);
                 api.Exec("clinplus", insert, 14, 201, null, null, 3, 1, "DRSMITH", null, "Filed", null);
+                api.AddStaff(4, "NOROLE", "pw", "NR", "Y", null);
                 api.Exec("clinplus", "INSERT INTO CRS_EDOCUMENT (EDOC_ID, RST_COLLECTED_DATE) VALUES (10, '2029-04-30 08:00')");
                 api.Exec("clinplus", "INSERT INTO CRS_IMAGE (CRS_IMAGE_ID, IMAGE_DOC_ID, IMAGE_ID, PAGE_NO, DOCUMENT_DATETIME) VALUES (1, 20, 30, 1, '2029-06-02 10:00')");
                 api.Exec("clinplus", "INSERT INTO CRS_IMAGE (CRS_IMAGE_ID, IMAGE_DOC_ID, IMAGE_ID, PAGE_NO, DOCUMENT_DATETIME) VALUES (2, 20, 31, 2, '2029-06-02 10:00')");
@@ -171,6 +172,13 @@ namespace WelleVia.Tests
             Assert.Equal(ids.Count, (int)api.Get("/api/v1/ResultCount/DS")["Count"]);
             Assert.Equal(0, (int)api.Get("/api/v1/ResultCount/ZZ")["Count"]);
             Assert.Equal(HttpStatusCode.NotFound, api.SignedIn().GetAsync("/api/v1/Results/ZZ").Result.StatusCode);
+
+            // A doctor without roles sees what is assigned to nobody.
+            var unassigned = ((JArray)api.Get("/api/v1/Results/NR")).Select(r => (int)r["ResultID"]).ToList();
+            Assert.Contains(11, unassigned);
+            Assert.DoesNotContain(10, unassigned);
+            Assert.DoesNotContain(12, unassigned);
+            Assert.Equal(unassigned.Count, (int)api.Get("/api/v1/ResultCount/NR")["Count"]);
         }
 
         [Fact]

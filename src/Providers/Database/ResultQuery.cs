@@ -159,7 +159,8 @@ namespace WelleVia.Providers.Database
 
             fbParameters.AddRange(roleParams);
 
-            inValues = string.Join(", ", roleParams.Select(p => p.ParameterName));
+            // With no roles the IN list holds NULL, which matches no role, so the SQL stays valid.
+            inValues = roleParams.Count == 0 ? "NULL" : string.Join(", ", roleParams.Select(p => p.ParameterName));
 
             log.LogDebug("Generated parameter list for IN portion of Query: {0}", inValues);
 
