@@ -24,27 +24,30 @@ namespace WelleVia
             {
                 log.Debug($"Reading file from: {path}");
 
-                // The file stream and archives are not disposed here; they must stay open while
-                // the caller reads the returned stream.
-                Stream fs = ReadFile(path);
-
-                ZipArchive archive = new ZipArchive(fs, ZipArchiveMode.Read);
-
-                log.Debug($"Opening File {internalPath} in archive");
-
-                Stream internalStream = archive.Entries.ToList().Find(x => x.FullName == internalPath).Open();
-
-                if (type == BlobFileType.ImageDoc)
+                // The entry is copied out, so the file stream and archives are disposed here, on
+                // success and failure alike, and the blob file is not left open.
+                using (Stream fs = ReadFile(path))
+                using (ZipArchive archive = new ZipArchive(fs, ZipArchiveMode.Read))
                 {
-                    log.Debug($"File is an image, so is Zipped twice");
+                    log.Debug($"Opening File {internalPath} in archive");
 
-                    // Image documents hold a second zip, and only its first entry is returned.
-                    ZipArchive archive2 = new ZipArchive(internalStream);
+                    Stream internalStream = archive.Entries.ToList().Find(x => x.FullName == internalPath).Open();
 
-                    internalStream = archive2.Entries.First().Open();
+                    if (type == BlobFileType.ImageDoc)
+                    {
+                        log.Debug($"File is an image, so is Zipped twice");
+
+                        // Image documents hold a second zip, and only its first entry is returned.
+                        ZipArchive archive2 = new ZipArchive(internalStream);
+
+                        internalStream = archive2.Entries.First().Open();
+                    }
+
+                    MemoryStream copy = new MemoryStream();
+                    internalStream.CopyTo(copy);
+                    copy.Position = 0;
+                    return copy;
                 }
-
-                return internalStream;
             }
             catch (System.Exception e)
             {

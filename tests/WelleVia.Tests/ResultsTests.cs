@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -197,6 +198,15 @@ namespace WelleVia.Tests
             Assert.Equal(1, (int)api.Get("/api/v1/ResultContents/15?patient=0&type=EDoc").Single()["DocumentSequence"]);
             var note = api.SignedIn().GetAsync("/api/v1/ResultDocument/15?patient=0&type=EDoc&sequence=1").Result;
             Assert.Equal("Patient unknown" + Environment.NewLine + "seen", note.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ReadsFromAZipLeaveTheBlobFileClosed()
+        {
+            api.Get("/api/v1/ResultContents/10?patient=200&type=EDoc");
+            Assert.Empty(api.Get("/api/v1/ResultContents/77?patient=200&type=EDoc"));
+            var fds = Process.Start(new ProcessStartInfo("ls", "-l /proc/" + Process.GetCurrentProcess().Id + "/fd") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.DoesNotContain("0000000200", fds.StandardOutput.ReadToEnd());
         }
 
         [Fact]
