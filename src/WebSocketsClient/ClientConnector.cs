@@ -15,7 +15,7 @@ namespace WelleVia.WebSocketsClient
 {
     /// <summary>
     /// Keeps one SignalR connection to a single gateway alive, retrying with growing delays and
-    /// then every ten minutes indefinitely.
+    /// then every ten minutes until a stop is requested.
     /// </summary>
     public class ClientConnector
     {
@@ -101,20 +101,20 @@ namespace WelleVia.WebSocketsClient
             retryCount = 0;
             // Up to 11 attempts (0 to 10 inclusive), sleeping retryCount times the base delay
             // after each; with a 4000 ms base that is 4 s, 8 s, and so on up to 44 s, and a sleep
-            // follows even a successful attempt.
-            while (_connection.State == HubConnectionState.Disconnected && retryCount <= CMaxRetries)
+            // follows even a successful attempt. A requested stop ends the attempts.
+            while (!_abort && _connection.State == HubConnectionState.Disconnected && retryCount <= CMaxRetries)
             {
                 await ConnectLogException();
                 retryCount++;
                 Thread.Sleep(retryCount * _reconnectDelay);
             }
 
-            if (_connection.State == HubConnectionState.Disconnected)
+            if (!_abort && _connection.State == HubConnectionState.Disconnected)
             {
                 log.LogError("Maximum of {0} retries reached, further attempts made at {1} ms intervals", CMaxRetries, CLongWait);
                 // After the fast retries run out, attempts continue every 600000 ms (10 minutes)
-                // until the connection is no longer disconnected; this loop never gives up.
-                while (_connection.State == HubConnectionState.Disconnected)
+                // until the connection is no longer disconnected or a stop is requested.
+                while (!_abort && _connection.State == HubConnectionState.Disconnected)
                 {
                     Thread.Sleep(CLongWait);
                     log.LogInformation("Attempting connection to gateway: {0}, after delay of {1} ms", _url, CLongWait);
@@ -125,6 +125,11 @@ namespace WelleVia.WebSocketsClient
 
         private async Task ConnectionClosedAsync(Exception ex)
         {
+            // A connection closed by a requested stop stays closed.
+            if (_abort)
+            {
+                return;
+            }
             log.LogError(ex, "Lost connection to {0}, attempting reconnect", _url);
             await ConnectToServerAsync();
         }

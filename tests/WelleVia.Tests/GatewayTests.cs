@@ -8,9 +8,11 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
 using WelleVia.Configuration;
 using WelleVia.Providers.Database;
@@ -218,6 +220,30 @@ namespace WelleVia.Tests
         {
             gateway.RestartGateway();
             Assert.Equal(HttpStatusCode.OK, new HttpClient().GetAsync(gateway.Gateway + "/api/values").Result.StatusCode);
+        }
+
+        [Fact]
+        public void StoppedConnectorStaysStoppedAndStopsRetrying()
+        {
+            var connected = Connector(gateway.Config.GatewayServers[0] + "?site=77");
+            var running = Task.Run(connected.StartAsync);
+            WaitFor("Practice 77 connected");
+            connected.RequestStop();
+            Assert.True(running.Wait(TimeSpan.FromSeconds(20)));
+            Thread.Sleep(2000);
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, new HttpClient().GetAsync(gateway.Gateway.Replace("/42", "/77") + "/api/values").Result.StatusCode);
+
+            var unreachable = Connector("http://127.0.0.1:9/practicehub?site=78");
+            running = Task.Run(unreachable.StartAsync);
+            Thread.Sleep(1000);
+            unreachable.RequestStop();
+            Assert.True(running.Wait(TimeSpan.FromSeconds(20)));
+        }
+
+        private ClientConnector Connector(string url)
+        {
+            return new ClientConnector(url, new HttpClient(), "gateway-key", gateway.Config, gateway.Config, NullLogger<ClientConnector>.Instance,
+                NullLogger<SignalRMessageProcessor>.Instance, NullLogger<SignalRClientMethods>.Instance);
         }
 
         private HttpResponseMessage SignIn(string apiKey, string otpCode)
