@@ -1,3 +1,4 @@
+using AspNet.Security.OpenIdConnect.Extensions;
 using AspNet.Security.OpenIdConnect.Primitives;
 using AspNet.Security.OpenIdConnect.Server;
 using System.Security.Claims;
@@ -85,8 +86,8 @@ namespace WelleVia.Authentication
                         var identity = new ClaimsIdentity("ASOS");
                         // Both claims are sent to the access token and the id token. The subject
                         // is the user name exactly as it was submitted.
-                        identity.AddClaim(new Claim("sub", context.Request.Username, "access_token", "id_token"));
-                        identity.AddClaim(new Claim("role", "user", "access_token", "id_token"));
+                        identity.AddClaim("sub", context.Request.Username, "access_token", "id_token");
+                        identity.AddClaim("role", "user", "access_token", "id_token");
 
                         //we need a ticket to finalise the process
                         var ticket = new AuthenticationTicket(

@@ -1,9 +1,12 @@
-// Stand-in for AspNet.Security.OpenIdConnect.Server, .Primitives and AspNet.Security.OAuth.Validation
-// (not served for ASP.NET Core 2.3 here), with the members this program calls: a token endpoint
-// for form posts that asks OpenIdConnectServerProvider to validate and handle the request and
-// issues the ticket it validates as a data-protected access token, and a "Bearer" scheme that
-// accepts those tokens until they expire.
+// Stand-in for AspNet.Security.OpenIdConnect.Server, .Primitives, .Extensions and
+// AspNet.Security.OAuth.Validation (not served for ASP.NET Core 2.3 here), with the members this
+// program calls: a token endpoint for form posts that asks OpenIdConnectServerProvider to validate
+// and handle the request and issues the ticket it validates as a data-protected access token, with
+// the subject and the claims destined for the access token, and a "Bearer" scheme that accepts
+// those tokens until they expire.
 using System;
+using System.Linq;
+using System.Security.Claims;
 using System.Text.Encodings.Web;
 using System.Threading.Tasks;
 using AspNet.Security.OpenIdConnect.Primitives;
@@ -58,8 +61,33 @@ namespace AspNet.Security.OpenIdConnect.Primitives
     }
 }
 
+namespace AspNet.Security.OpenIdConnect.Extensions
+{
+    public static class OpenIdConnectExtensions
+    {
+        /// <summary>
+        /// Claim property naming the tokens a claim is written into, separated by spaces.
+        /// </summary>
+        private const string Destinations = ".destinations";
+
+        public static void AddClaim(this ClaimsIdentity identity, string type, string value, params string[] destinations)
+        {
+            var claim = new Claim(type, value);
+            claim.Properties[Destinations] = string.Join(" ", destinations);
+            identity.AddClaim(claim);
+        }
+
+        public static bool HasDestination(this Claim claim, string destination)
+        {
+            return claim.Properties.TryGetValue(Destinations, out string destinations) && destinations.Split(' ').Contains(destination);
+        }
+    }
+}
+
 namespace AspNet.Security.OpenIdConnect.Server
 {
+    using AspNet.Security.OpenIdConnect.Extensions;
+
     public class OpenIdConnectServerProvider
     {
         public virtual Task ValidateTokenRequest(ValidateTokenRequestContext context) => Task.CompletedTask;
@@ -187,7 +215,10 @@ namespace AspNet.Security.OpenIdConnect.Server
             var properties = handle.Ticket.Properties;
             properties.IssuedUtc = Clock.UtcNow;
             properties.ExpiresUtc = Clock.UtcNow + Options.AccessTokenLifetime;
-            var token = OpenIdConnectServerDefaults.AccessTokenFormat(Context.RequestServices).Protect(handle.Ticket);
+            var principal = new ClaimsPrincipal(handle.Ticket.Principal.Identities.Select(identity => new ClaimsIdentity(
+                identity.Claims.Where(c => c.Type == "sub" || c.HasDestination("access_token")), identity.AuthenticationType)));
+            var token = OpenIdConnectServerDefaults.AccessTokenFormat(Context.RequestServices)
+                .Protect(new AuthenticationTicket(principal, properties, handle.Ticket.AuthenticationScheme));
             await WriteJson(StatusCodes.Status200OK, new JObject
             {
                 ["access_token"] = token,

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using AspNet.Security.OpenIdConnect.Server;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -29,6 +31,9 @@ namespace WelleVia.Tests
 
             var clinics = api.Client((string)body["access_token"]).GetAsync("/api/v1/ClinicDetails").Result;
             Assert.Equal(HttpStatusCode.OK, clinics.StatusCode);
+
+            var claims = OpenIdConnectServerDefaults.AccessTokenFormat(api.Server.Host.Services).Unprotect((string)body["access_token"]).Principal.Claims;
+            Assert.Equal(new[] { "sub:drsmith", "role:user" }, claims.Select(c => c.Type + ":" + c.Value));
         }
 
         [Theory]
