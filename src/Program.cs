@@ -266,18 +266,24 @@ namespace WelleVia
 
             temp = config.SuperplusConnectionString;
 
-            if (!new SuperplusDB(temp).Database.Exists())
+            using (var superplus = new SuperplusDB(temp))
             {
-                numFailures++;
-                log.Error("Unable to connect to Superplus database.");
+                if (!superplus.Database.Exists())
+                {
+                    numFailures++;
+                    log.Error("Unable to connect to Superplus database.");
+                }
             }
 
             temp = config.ClinplusConnectionString;
 
-            if (!new EF6Model.Clinplus.ClinplusDB(temp).Database.Exists())
+            using (var clinplus = new EF6Model.Clinplus.ClinplusDB(temp))
             {
-                numFailures++;
-                log.Error("Unable to connect to Clinplus database.");
+                if (!clinplus.Database.Exists())
+                {
+                    numFailures++;
+                    log.Error("Unable to connect to Clinplus database.");
+                }
             }
 
             return (numFailures == 0);

@@ -40,11 +40,13 @@ namespace WelleVia.Authentication
 
         public string GenerateOtpCode()
         {
-            var csprng = new RNGCryptoServiceProvider();
             var bytes = new byte[4];
-            // The bytes are nonzero but can add up to a negative number. For example, -123456789
-            // gives "-123456789", and the last six characters are "456789".
-            csprng.GetNonZeroBytes(bytes);
+            using (var csprng = new RNGCryptoServiceProvider())
+            {
+                // The bytes are nonzero but can add up to a negative number. For example, -123456789
+                // gives "-123456789", and the last six characters are "456789".
+                csprng.GetNonZeroBytes(bytes);
+            }
 
             var num = BitConverter.ToInt32(bytes, 0);
             var code = num.ToString().PadLeft(6, '0');

@@ -83,7 +83,7 @@ namespace WelleVia.WebSocketsClient
                 // Header values are masked for access_token and Authorization before logging, so
                 // secrets never reach the error log.
                 string sig = string.Join( ";", message.Headers.Select( x => HeaderForLog( x ) ) ); // Extract header values to info
-                log.LogError( e, "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {4}, URL: {1}, Query {2}, Headers: {3}", message.Id, message.Url, message.Query, sig, message.Method );
+                log.LogError( e, "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {1}, URL: {2}, Query {3}, Headers: {4}", message.Id, message.Method, message.Url, message.Query, sig );
             }
         }
 
@@ -262,8 +262,8 @@ namespace WelleVia.WebSocketsClient
             {
                 string sig = string.Join( ";", message.Headers.Select( x => HeaderForLog( x ) ) );
                 log.LogError( e,
-                    "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {4}, Url: {1}, Query {2}, Headers: {3}",
-                    message.Id, message.Url, message.Query, sig, message.Method );
+                    "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {1}, Url: {2}, Query {3}, Headers: {4}",
+                    message.Id, message.Method, message.Url, message.Query, sig );
 
                 result.Status = AuthStatus.Error;
 
