@@ -18,19 +18,18 @@ namespace WelleVia.Providers.Database {
 
 			// Only rows flagged "Y" count as active; any other value, including lower case, is
 			// excluded.
-			var clients = System.Linq.Queryable.Where(superplus.CLINICS, a => a.ISACTIVE == "Y");
+			var clients = superplus.CLINICS.Where(a => a.ISACTIVE == "Y");
 			// An empty code skips the padding above but still filters here, matching no clinic;
 			// only null returns every active clinic.
 			if (clinicCode != null) {
 				log.Debug("clinicCode is set to {0}, limiting search to that value only", clinicCode);
 				// The code is upper-cased because the padded value keeps the caller's case, so
 				// "ab" is sent as "AB ".
-				clients = System.Linq.Queryable.Where(clients, c => c.CLINIC_CODE == clinicCode.ToUpper());
+				clients = clients.Where(c => c.CLINIC_CODE == clinicCode.ToUpper());
 			}
 
 			var cdList =
-				System.Linq.Queryable.Select(clients,
-											 c => new ClinicDetails {
+				clients.Select(c => new ClinicDetails {
 												 ClinicCode = c.CLINIC_CODE,
 												 ClinicName = c.CLINIC_NAME,
 												 Type = c.CLINIC_TYPE,
