@@ -34,10 +34,9 @@ namespace WelleVia.Providers.RawTables
 	        );
 
 	    /// <summary>
-	    /// Despite the field name this holds SingleOrDefault, which throws when more than one row
-	    /// matches.
+	    /// Throws when more than one row matches.
 	    /// </summary>
-	    public static readonly MethodInfo FirstOrDefault = GetGenericMethodDefinition<Func<IQueryable<object>, object>>(
+	    public static readonly MethodInfo SingleOrDefault = GetGenericMethodDefinition<Func<IQueryable<object>, object>>(
 	        (IQueryable<object> source) => source.SingleOrDefault()
 	        );
 
