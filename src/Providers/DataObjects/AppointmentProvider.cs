@@ -33,7 +33,7 @@ namespace WelleVia.Providers.DataObjects
 			// The doctor code is upper-cased for the appointment query but not for the group
 			// lookup below. Paging is applied before ToList, so flags are set only for the
 			// returned page.
-			List<Appointment> result = apptQuery.GetListOfAppointments(doctorCode.ToUpper(), start, end).LimitRecords<Appointment>(take, from).ToList();
+			List<Appointment> result = apptQuery.GetListOfAppointments(doctorCode.ToUpper(), start, end).LimitRecords(take, from).ToList();
 			List<int> doctorIds = doctorQuery.GetDoctorGroupID(doctorCode);
 
 			foreach ( Appointment appt in result )

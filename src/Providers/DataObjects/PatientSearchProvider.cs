@@ -99,7 +99,7 @@ namespace WelleVia.Providers.DataObjects
         }
 
         /// <summary>
-        /// Search For readyName With value (or with extendedValue)
+        /// Search for all 3 names beginning with value, or with extendedValue
         /// </summary>
         /// <param name="value"></param>
         /// <param name="extendedValue"></param>

@@ -35,9 +35,7 @@ namespace WelleVia.Providers.DataObjects
         {
             log.LogDebug("Retrieving recalls for patient: {0}, from record {1}", patientId, from);
 
-            var recalls = patientQuery.GetRecallsForPatient(patientId, from, take);
-            return recalls;
-            
+            return patientQuery.GetRecallsForPatient(patientId, from, take);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace WelleVia.Providers.Database
                                        PatientDOB = p.DATE_OF_BIRTH,
                                        AppointmentType = ua.TYPE_DESCRIPTION,
                                        AppointmentTypeID = ua.APPOINTMENT_TYPE_ID,
-                                       Id = (int?)ua.APPOINTMENT_ID,
+                                       Id = ua.APPOINTMENT_ID,
                                        StatusCode = ua.STATUS_CODE,
                                        Notes = ua.NOTES,
                                        BgColorInt = ua.APPOINTMENT_TYPES.BACKGROUND_COLOUR

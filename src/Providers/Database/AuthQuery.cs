@@ -105,7 +105,7 @@ namespace WelleVia.Providers.Database
             return superplus.STAFF.Where(s => s.USER_NAME == userName).SelectMany(s => s.ROLES)
                 .SelectMany(r => r.FUNCTIONS)
                 .Select(f => f.FUNCTION_ID)
-                .ToList(); ;
+                .ToList();
         }
     }
 }

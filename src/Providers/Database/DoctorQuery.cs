@@ -33,7 +33,7 @@ namespace WelleVia.Providers.Database
 
             // PracticeName takes the first practice row, so every doctor shows the same name. It
             // is null when the table is empty. An unknown code returns null.
-            var doctor = (from d in superplus.TREATING_DOCTORS
+            return (from d in superplus.TREATING_DOCTORS
                           where d.DOCTOR_CODE == doctorCode
                           select new DoctorDashboard()
                           {
@@ -41,9 +41,6 @@ namespace WelleVia.Providers.Database
                               DoctorName = d.NAME,
                               PracticeName = (from p in superplus.PRACTICE select p.PRACTICE_NAME).FirstOrDefault()
                           }).SingleOrDefault();
-
-
-            return doctor;
         }
 
 

@@ -13,8 +13,6 @@ namespace WelleVia.Providers.Database
     /// </summary>
     public class EncounterQuery : IEncounterQuery
     {
-        private const string CImmunisationSegment = "I";
-
         private readonly ClinplusDB clinplus;
         private readonly SuperplusDB superplus;
 

@@ -111,7 +111,7 @@ namespace WelleVia.Providers.Database
         public PatientHistory GetPatientHistoryFromID(int id)
         {
             // linq
-            var pat = superplus.PATIENTS.Where(p => p.PATIENT_ID == id)
+            return superplus.PATIENTS.Where(p => p.PATIENT_ID == id)
                 .Select(p => new PatientHistory
                 {
                     PatientID = p.PATIENT_ID,
@@ -128,7 +128,6 @@ namespace WelleVia.Providers.Database
                     MobilePhone = p.MOBILE_PHONE
                 })
                 .SingleOrDefault();
-            return pat;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace WelleVia.Providers.Database
         /// </summary>
         public List<ZedDocData> GetImageDocData(int resultId)
         {
-            var records = clinplus.CRS_REF_RESULT.Where(rr => rr.RESULT_ID == resultId)
+            return clinplus.CRS_REF_RESULT.Where(rr => rr.RESULT_ID == resultId)
                 .Join(clinplus.CRS_IMAGE2, rr => rr.IMAGE_DOC_ID, i2 => i2.IMAGE_DOC_ID,
                     (rr, i2) => new {rr, i2}).Join(clinplus.IMAGE, i2 => i2.i2.IMAGE_ID, i => i.IMAGE_ID,
                     (i2, i) => new ZedDocData
@@ -50,8 +50,6 @@ namespace WelleVia.Providers.Database
                         FileExtension = i.FILE_EXTENSION,
                         PatientId = i.PATIENT_ID
                     }).ToList();
-
-            return records;
         }
 
         /// <summary>

@@ -106,16 +106,14 @@ namespace WelleVia.Providers.RawTables
         {
             log.LogDebug($"Generating list of table names");
             DbContext context = GetDbContext(database);
-            PropertyInfo[] props = context.GetType().GetProperties();
             // Keeps only context properties declared outside EntityFramework.dll, so members
             // inherited from DbContext such as Database and Configuration are left out; every
             // other public property, DbSet or not, is listed.
-            string[] names = context.GetType()
+            return context.GetType()
                 .GetProperties()
                 .Where(x => x.Module.Name != "EntityFramework.dll")
                 .Select(x => x.Name)
                 .ToArray();
-            return names;
         }
 
         public List<FieldSchema> GetTableSchema(UseDB database, string tableName)
@@ -178,8 +176,7 @@ namespace WelleVia.Providers.RawTables
 
             // The cast assumes the matched property is a DbSet or other IQueryable; a
             // non-queryable property fails here with InvalidCastException.
-            object table = contextProperty.GetValue(context, null);
-            IQueryable query = (IQueryable)table;
+            IQueryable query = (IQueryable)contextProperty.GetValue(context, null);
             log.LogDebug($"Table is: {query.ElementType}");
             return query;
         }
