@@ -37,13 +37,11 @@ namespace WelleVia.Providers.RawTables
 
                     MemberExpression columnValue = Expression.Property(item, columnProperty.Name);
 
-                    string searchValueString = searchValue;
-
                     if (columnProperty.PropertyType == typeof(string))
                     {
                         // Both sides are upper-cased so string comparisons ignore case, e.g. "smi"
                         // matches "Smith" with StartsWith.
-                        ConstantExpression searchText = Expression.Constant(searchValueString.ToString().ToUpper());
+                        ConstantExpression searchText = Expression.Constant(searchValue.ToUpper());
 
                         log.Debug("{0} is a string, comparing with {1}", searchText, column);
 
@@ -90,7 +88,7 @@ namespace WelleVia.Providers.RawTables
 
                         // The value is parsed when the expression is evaluated, not now, so a bad
                         // value like "abc" for an int column fails only then.
-                        valueToCompare = Expression.Convert(Expression.Constant(searchValueString), columnProperty.PropertyType, parseMethod);
+                        valueToCompare = Expression.Convert(Expression.Constant(searchValue), columnProperty.PropertyType, parseMethod);
 
                         log.Debug("Operator Type is {0}", comparison);
 
