@@ -46,7 +46,7 @@ namespace WelleVia.Providers.DataObjects
             var results = resultQuery.GetResultSummary(addressedToDoctor, roles, from, take);
 
             UpdateDocumentDate(results);
-            GetPatient(results);
+            UpdatePatients(results);
 
             return results;
         }
@@ -59,7 +59,7 @@ namespace WelleVia.Providers.DataObjects
             var results = resultQuery.GetResultSummaryForPatient(patientId, from, take);
 
             UpdateDocumentDate(results);
-            GetPatient(results);
+            UpdatePatients(results);
 
             return results;
         }
@@ -111,7 +111,7 @@ namespace WelleVia.Providers.DataObjects
             }
         }
 
-        private void GetPatient(List<ResultSummary> results)
+        private void UpdatePatients(List<ResultSummary> results)
         {
             foreach (var result in results)
             {
