@@ -11,10 +11,10 @@ namespace WelleVia.Controllers.Renmera
     [Route("api/v1/[controller]")]
     public class PatientHistoryController : ControllerBase
     {
-        private readonly ILogger<ValidateAntiForgeryTokenAttribute> log;
+        private readonly ILogger<PatientHistoryController> log;
         private readonly IPatientHistoryProvider patientHistory;
 
-        public PatientHistoryController(ILogger<ValidateAntiForgeryTokenAttribute> log, IPatientHistoryProvider patientHistory)
+        public PatientHistoryController(ILogger<PatientHistoryController> log, IPatientHistoryProvider patientHistory)
         {
             this.log = log;
             this.patientHistory = patientHistory;

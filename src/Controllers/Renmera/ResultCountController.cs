@@ -28,8 +28,7 @@ namespace WelleVia.Controllers.Renmera
         [HttpGet]
         public ActionResult<CountValue> Get([RequiredFromQuery]int patientid)
         {
-            // The message speaks of future appointments although this call counts results.
-            log.LogDebug("Request for count of future appointments for patient {0}", patientid);
+            log.LogDebug("Request for count of results for patient {0}", patientid);
             return Ok(new CountValue(resultSummary.GetPatientResultCount(patientid)));
         }
 
