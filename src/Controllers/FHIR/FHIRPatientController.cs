@@ -60,14 +60,14 @@ namespace WelleVia.Controllers.FHIR
 
             // A null result is the only not-found signal here, and it becomes a 404 carrying a
             // serialised OperationOutcome instead of an empty body.
-            var RenmeRaPatient = patientQuery.GetPatientFromID(id);
-            if (RenmeRaPatient != null)
+            var renmeraPatient = patientQuery.GetPatientFromID(id);
+            if (renmeraPatient != null)
             {
                 log.LogDebug("Patient found serialising FHIR data for output");
 
                 // The response is the Patient resource converted from the Renmera record,
                 // serialised to a JSON string.
-                var fhirData = Serialiser.SerializeToString(fhirPatient.RenmeraToFhir(RenmeRaPatient));
+                var fhirData = Serialiser.SerializeToString(fhirPatient.RenmeraToFhir(renmeraPatient));
 
                 return Ok(fhirData);
             }
@@ -87,14 +87,14 @@ namespace WelleVia.Controllers.FHIR
         /// </summary>
         public ActionResult<string> Get()
         {
-            var RenmeRaPatient = new RenmeraPatient();
+            var renmeraPatient = new RenmeraPatient();
             var results = new Bundle();
 
             log.LogDebug("Request for Patient based on search criteria in URL");
             try
             {
                 //track how many search params were found against the patient class
-                var SearchParamCount = RenmeRaPatient.
+                var SearchParamCount = renmeraPatient.
                             GetSearchParameters(Request.Query.ToDictionary(x => x.Key, v => v.Value.ToString()));
 
                 //abort if no search parameters, as returning the entire data set is excessive
@@ -107,7 +107,7 @@ namespace WelleVia.Controllers.FHIR
 
                 // The result count is checked only after the query runs, so the whole match set is
                 // loaded before the 100 limit applies.
-                var SearchResults = patientQuery.SearchPatients(RenmeRaPatient);
+                var SearchResults = patientQuery.SearchPatients(renmeraPatient);
 
                 //abort if more then 100 results
                 if (SearchResults.Count > 100)
@@ -123,15 +123,15 @@ namespace WelleVia.Controllers.FHIR
                 var srvrLoc = new Uri(Request.GetDisplayUrl()).GetLeftPart(UriPartial.Authority);
 
                 // convert the data to fhir format and add to the bundle
-                foreach (var z in SearchResults)
+                foreach (var patient in SearchResults)
                 {
-                    log.LogDebug("Adding Patient {0} to resource", z.Id);
-                    results.AddResourceEntry(fhirPatient.RenmeraToFhir(z), srvrLoc + "/patient/" + z.Id);
+                    log.LogDebug("Adding Patient {0} to resource", patient.Id);
+                    results.AddResourceEntry(fhirPatient.RenmeraToFhir(patient), srvrLoc + "/patient/" + patient.Id);
                 }
                 //and serialise the results
-                var JsonResult = Serialiser.SerializeToString(results);
+                var jsonResult = Serialiser.SerializeToString(results);
 
-                return Ok(JsonResult);
+                return Ok(jsonResult);
             }
             catch (Exception x)
             {
