@@ -294,25 +294,23 @@ namespace WelleVia.FHIR
         private Identifier HealthCareCard(string Number)
         {
 
-            var hcc = new Identifier
+            return new Identifier
             {
                 System = URI.HealthCareCard,
                 Value = Number.Trim(),
                 Type = new CodeableConcept(FhirSystem.Identifier, "HC", "Health Care Card", "Health Care Card Number"),
             };
-            return hcc;
         }
 
         private Identifier DVACard(string Number)
         {
 
-            var hcc = new Identifier
+            return new Identifier
             {
                 System = URI.DVACard,
                 Value = Number.Trim(),
                 Type = new CodeableConcept(FhirSystem.Identifier, "DV", "DVA Card Number", "Department of Veterans' Affairs Number"),
             };
-            return hcc;
         }
     }
 
