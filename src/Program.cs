@@ -109,15 +109,15 @@ namespace WelleVia
                 HttpClient httpClient = new HttpClient();
 
                 // Startup database for our initial query
-                var logger = host.Services.GetRequiredService<ILogger<AuthQuery>>();
-                var logger2 = host.Services.GetRequiredService<ILogger<ClientConnector>>();
-                var logger3 = host.Services.GetRequiredService<ILogger<SignalRMessageProcessor>>();
-                var logger4 = host.Services.GetRequiredService<ILogger<SignalRClientMethods>>();
+                var authQueryLogger = host.Services.GetRequiredService<ILogger<AuthQuery>>();
+                var clientConnectorLogger = host.Services.GetRequiredService<ILogger<ClientConnector>>();
+                var messageProcessorLogger = host.Services.GetRequiredService<ILogger<SignalRMessageProcessor>>();
+                var clientMethodsLogger = host.Services.GetRequiredService<ILogger<SignalRClientMethods>>();
 
-                AuthQuery db = new AuthQuery(logger, new SuperplusDB(config.SuperplusConnectionString));
+                AuthQuery authQuery = new AuthQuery(authQueryLogger, new SuperplusDB(config.SuperplusConnectionString));
 
                 // Needs the built host for its loggers, so it comes after Build and before Run.
-                ClientConnector.StartConnectionsToGateways(db, httpClient, config, logger2, logger3, logger4);
+                ClientConnector.StartConnectionsToGateways(authQuery, httpClient, config, clientConnectorLogger, messageProcessorLogger, clientMethodsLogger);
 
 
                 // Start content
@@ -189,18 +189,18 @@ namespace WelleVia
 
             // Removes the start-up rule so nothing else is written to the start-up file.
             config.LoggingRules.Clear();
-            var rule1 = new LoggingRule("*", fileMainTarget);
-            rule1.DefaultFilterResult = FilterResult.Log;
+            var sessionRule = new LoggingRule("*", fileMainTarget);
+            sessionRule.DefaultFilterResult = FilterResult.Log;
 
             // Logs from the configured level up to Fatal.
-            rule1.EnableLoggingForLevels(logLevel, NLog.LogLevel.Fatal);
+            sessionRule.EnableLoggingForLevels(logLevel, NLog.LogLevel.Fatal);
             if (isService)
             {
                 //Enable logging for everything EXCEPT for Micrsoft.* logs for anything less than info (ie. miscellaneous info entries).
-                rule1.Filters.Add(new ConditionBasedFilter { Condition = "level <= LogLevel.Info and starts-with(logger, 'Microsoft')", Action = FilterResult.IgnoreFinal });
+                sessionRule.Filters.Add(new ConditionBasedFilter { Condition = "level <= LogLevel.Info and starts-with(logger, 'Microsoft')", Action = FilterResult.IgnoreFinal });
             }
 
-            config.LoggingRules.Add(rule1);
+            config.LoggingRules.Add(sessionRule);
 
             LogManager.Configuration = config;
             // Existing loggers, including the one in Main, pick up the new rules only after this
@@ -217,11 +217,11 @@ namespace WelleVia
             if (sessionID.Length >= 1)
             {
                 // Only the first /session= argument is used; any later ones are ignored.
-                return new Configuration.AppConfiguration(new Configuration.RegistryAccess(), new Configuration.IniFile(),sessionID[0]);
+                return new Configuration.AppConfiguration(registryAccess, iniFile, sessionID[0]);
             }
             else
             {
-                return new Configuration.AppConfiguration(new Configuration.RegistryAccess(), new Configuration.IniFile());
+                return new Configuration.AppConfiguration(registryAccess, iniFile);
             }
         }
 
@@ -262,11 +262,7 @@ namespace WelleVia
 
             int numFailures = 0;
 
-            string temp;
-
-            temp = config.SuperplusConnectionString;
-
-            using (var superplus = new SuperplusDB(temp))
+            using (var superplus = new SuperplusDB(config.SuperplusConnectionString))
             {
                 if (!superplus.Database.Exists())
                 {
@@ -275,9 +271,7 @@ namespace WelleVia
                 }
             }
 
-            temp = config.ClinplusConnectionString;
-
-            using (var clinplus = new EF6Model.Clinplus.ClinplusDB(temp))
+            using (var clinplus = new EF6Model.Clinplus.ClinplusDB(config.ClinplusConnectionString))
             {
                 if (!clinplus.Database.Exists())
                 {
