@@ -26,8 +26,6 @@ namespace WelleVia
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.Logging;
-    using WelleVia.Authentication;
-    using WelleVia.Providers.Database;
 
     /// <summary>
     /// Configures the local web API: bearer-token sign-in issued at the auth path, JSON formatting,
@@ -61,7 +59,7 @@ namespace WelleVia
                     // Plain HTTP token requests are allowed exactly when the service is not
                     // configured for HTTPS, so the token endpoint works on whichever scheme the
                     // listener uses.
-                    options.AllowInsecureHttp = !((IHTTPConfig)appConfig).UseHttps;
+                    options.AllowInsecureHttp = !appConfig.UseHttps;
                     options.TokenEndpointPath = _authPath;
                     // TokenTimeout is read as hours; a value of 8 gives tokens valid for 8 hours.
                     options.AccessTokenLifetime = TimeSpan.FromHours(appConfig.TokenTimeout);
