@@ -20,12 +20,12 @@ namespace GatewayHelper
             string siteID = "";
             if (!string.IsNullOrEmpty(accessToken))
             {
-                string[] jwt = accessToken.Split(':');
-                if (jwt.FirstOrDefault() == CTokenHeader)
+                string[] tokenParts = accessToken.Split(':');
+                if (tokenParts.FirstOrDefault() == CTokenHeader)
                 {
-                    if (jwt.Count() == 3 || jwt.Count() == 4) // with or without timestamp
+                    if (tokenParts.Count() == 3 || tokenParts.Count() == 4) // with or without timestamp
                     {
-                        if (int.TryParse(jwt[1], out int siteIDint))
+                        if (int.TryParse(tokenParts[1], out int siteIDint))
                         {
                             // Re-formatting the parsed int normalises the text, so "007" comes
                             // back as "7".
@@ -47,12 +47,12 @@ namespace GatewayHelper
             string apiKey = "";
             if (!string.IsNullOrEmpty(accessToken))
             {
-                string[] jwt = accessToken.Split(':');
-                if (jwt.FirstOrDefault() == CTokenHeader)
+                string[] tokenParts = accessToken.Split(':');
+                if (tokenParts.FirstOrDefault() == CTokenHeader)
                 {
-                    if (jwt.Count() == 3 || jwt.Count() == 4) // with or without timestamp
+                    if (tokenParts.Count() == 3 || tokenParts.Count() == 4) // with or without timestamp
                     {
-                        apiKey = jwt[2];
+                        apiKey = tokenParts[2];
                     }
                 }
             }

@@ -32,11 +32,11 @@ namespace WelleVia.WebSocketsClient
         private readonly int _reconnectDelay = new Random().Next(3000, 5000);
 
         public ClientConnector(string url, HttpClient httpClient, string apiKey, IDatabaseConfiguration databaseConfiguration, IHTTPConfig httpConfig, ILogger<ClientConnector> log,
-                               ILogger<SignalRMessageProcessor> signalRMessageProccessorLog, ILogger<SignalRClientMethods> signalRClientMethodsLog)
+                               ILogger<SignalRMessageProcessor> signalRMessageProcessorLog, ILogger<SignalRClientMethods> signalRClientMethodsLog)
         {
             this.log = log;
             var apiUserAuthentication = new ApiUserAuthentication(new SuperplusDB(databaseConfiguration.SuperplusConnectionString));
-            ISignalRMessageProcessor processor = new SignalRMessageProcessor(httpClient, apiUserAuthentication, signalRMessageProccessorLog);
+            ISignalRMessageProcessor processor = new SignalRMessageProcessor(httpClient, apiUserAuthentication, signalRMessageProcessorLog);
 
             _signalRClientMethods = new SignalRClientMethods(processor, httpConfig, signalRClientMethodsLog);
 
@@ -135,13 +135,13 @@ namespace WelleVia.WebSocketsClient
         }
 
         public static void StartConnectionsToGateways(IAuthQuery authQuery, HttpClient httpClient,  AppConfiguration configuration, ILogger<ClientConnector> log,
-                                                      ILogger<SignalRMessageProcessor> signalRMessageProccessorLog, ILogger<SignalRClientMethods> signalRClientMethodsLog)
+                                                      ILogger<SignalRMessageProcessor> signalRMessageProcessorLog, ILogger<SignalRClientMethods> signalRClientMethodsLog)
         {
             
             log.LogInformation("Starting gateway connections, getting Database ID from superplus for authentication");
             // The database id becomes the site query parameter, which identifies this practice to
             // every gateway.
-            var auth = authQuery.GetDatabaseId().ToString();
+            var siteId = authQuery.GetDatabaseId().ToString();
             var apiKey = authQuery.GetApiKey();
 
             foreach (var gateway in configuration.GatewayServers)
@@ -150,10 +150,10 @@ namespace WelleVia.WebSocketsClient
                 // and https URLs.
                 if (gateway.ToUpper().StartsWith("HTTP"))  // checks whether its http or https and ignore if its not
                 {
-                    var url = gateway + "?site=" + auth;
+                    var url = gateway + "?site=" + siteId;
                     log.LogInformation("Starting WebSocket connection to API Gateway: {0}", url);
 
-                    var clientConnector = new ClientConnector(url, httpClient, apiKey, configuration, configuration, log, signalRMessageProccessorLog, signalRClientMethodsLog);
+                    var clientConnector = new ClientConnector(url, httpClient, apiKey, configuration, configuration, log, signalRMessageProcessorLog, signalRClientMethodsLog);
                     // Connection attempts run in the background, so one unreachable gateway does
                     // not delay startup or the others.
                     Task.Run(clientConnector.ConnectToServerAsync);

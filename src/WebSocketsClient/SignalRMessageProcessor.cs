@@ -82,8 +82,8 @@ namespace WelleVia.WebSocketsClient
             {
                 // Header values are masked for access_token and Authorization before logging, so
                 // secrets never reach the error log.
-                string sig = string.Join( ";", message.Headers.Select( x => HeaderForLog( x ) ) ); // Extract header values to info
-                log.LogError( e, "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {1}, URL: {2}, Query {3}, Headers: {4}", message.Id, message.Method, message.Url, message.Query, sig );
+                string headersForLog = string.Join( ";", message.Headers.Select( x => HeaderForLog( x ) ) ); // Extract header values to info
+                log.LogError( e, "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {1}, URL: {2}, Query {3}, Headers: {4}", message.Id, message.Method, message.Url, message.Query, headersForLog );
             }
         }
 
@@ -260,10 +260,10 @@ namespace WelleVia.WebSocketsClient
             }
             catch( Exception e )
             {
-                string sig = string.Join( ";", message.Headers.Select( x => HeaderForLog( x ) ) );
+                string headersForLog = string.Join( ";", message.Headers.Select( x => HeaderForLog( x ) ) );
                 log.LogError( e,
                     "Exception occurred processing SignalR message from Gateway, ID: {0}, Method {1}, Url: {2}, Query {3}, Headers: {4}",
-                    message.Id, message.Method, message.Url, message.Query, sig );
+                    message.Id, message.Method, message.Url, message.Query, headersForLog );
 
                 result.Status = AuthStatus.Error;
 
