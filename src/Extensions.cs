@@ -97,7 +97,7 @@ namespace WelleVia
             if (maxLength != null && inputStr.Length > (int)maxLength)
             {
                 string truncatedStr = inputStr.Substring(0, (int)maxLength);
-                log.Debug("Truncation of string occurred for {0}.{1} value was: '{2}', now: '{3}'", dataObj.Name, propertyName, inputStr, inputStr.Substring(0, (int)maxLength));
+                log.Debug("Truncation of string occurred for {0}.{1} value was: '{2}', now: '{3}'", dataObj.Name, propertyName, inputStr, truncatedStr);
                 return truncatedStr;
             }
             else

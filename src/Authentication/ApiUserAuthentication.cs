@@ -21,7 +21,7 @@ namespace WelleVia.Authentication
 
         public ApiUserAuthentication(SuperplusDB db)
         {
-            _db = db ?? throw new ArgumentNullException(nameof(SuperplusDB));
+            _db = db ?? throw new ArgumentNullException(nameof(db));
         }
 
         public void SetUser(string userName, string apiKey)
